@@ -160,5 +160,5 @@ internal class ApiClinica(BaseDatos db, Sesion sesion)
         if (!DateTime.TryParseExact(valor, formato, CultureInfo.InvariantCulture, DateTimeStyles.None, out _)) throw new ArgumentException($"'{valor}' no tiene el formato {formato}.");
     }
 
-    static bool Contiene(string texto, string buscar) => texto.IndexOf(buscar ?? "", StringComparison.CurrentCultureIgnoreCase) >= 0;
+    static bool Contiene(string texto, string buscar) => texto.IndexOf(buscar, StringComparison.CurrentCultureIgnoreCase) >= 0;
 }

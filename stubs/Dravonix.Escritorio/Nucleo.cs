@@ -42,5 +42,5 @@ public static class Args
 {
     /// <summary>True where a holds the property nombre as true.</summary>
     public static bool Bool(JsonElement a, string nombre) =>
-        a.ValueKind == JsonValueKind.Object && a.TryGetProperty(nombre, out var v) && v.ValueKind == JsonValueKind.True;
+        a.TryGetProperty(nombre, out var v) && v.ValueKind == JsonValueKind.True;
 }

@@ -35,7 +35,7 @@ public class Usuarios(BaseDatos db, Sesion sesion, Action<SqliteConnection, Json
     /// <summary>Signs in an active user whose NIP matches.</summary>
     internal void Entrar(string nombre, string nip)
     {
-        var r = db.Consulta("SELECT id, rol FROM usuarios WHERE nombre = $1 AND nip = $2 AND activo = 1", nombre, Seguridad.Hash(nip ?? ""));
+        var r = db.Consulta("SELECT id, rol FROM usuarios WHERE nombre = $1 AND nip = $2 AND activo = 1", nombre, Seguridad.Hash(nip));
         if (r.Rows.Count == 0) throw new UnauthorizedAccessException("Usuario o NIP incorrecto.");
         Llenar((long)r.Rows[0][0], nombre, (string)r.Rows[0][1]);
         using var c = db.Abrir();
