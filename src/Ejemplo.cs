@@ -14,7 +14,7 @@ internal static class Ejemplo
     /// and medicamentos columns. An empty string is stored as an empty value, matching the column
     /// defaults, so a patient without history still inserts.
     /// </summary>
-    static readonly (string nombre, string apellidos, string nac, string sexo, string tel, string sangre, string alergias, (string padecimientos, string meds))[] Pacientes =
+    static readonly (string nombre, string apellidos, string nac, string sexo, string tel, string sangre, string alergias, (string padecimientos, string meds) antecedentes)[] Pacientes =
     {
         ("María Fernanda", "López García", "1988-03-14", "F", "55 2345 1122", "O+", "Penicilina", ("Migraña desde 2015", "")),
         ("José Luis", "Hernández Ruiz", "1962-11-02", "M", "55 8812 4410", "A+", "", ("Diabetes tipo 2 (2016), hipertensión (2018)", "Metformina 850 mg c/12 h, Losartán 50 mg c/24 h")),
@@ -47,17 +47,17 @@ internal static class Ejemplo
             // consultation, which is 20 days ago.
             ids.Add(BaseDatos.Insertar(c, "INSERT INTO pacientes (nombre, apellidos, nacimiento, sexo, telefono, tipo_sangre, alergias, patologicos, medicamentos, heredofamiliares, no_patologicos, direccion, creado) " +
                 "VALUES ($1,$2,$3,$4,$5,$6,$7,$8,$9,$10,$11,$12, datetime('now','localtime','-40 day'))",
-                p.nombre, p.apellidos, p.nac, p.sexo, p.tel, p.sangre, p.alergias, p.Item8.padecimientos, p.Item8.meds,
+                p.nombre, p.apellidos, p.nac, p.sexo, p.tel, p.sangre, p.alergias, p.antecedentes.padecimientos, p.antecedentes.meds,
                 "Madre con diabetes tipo 2; padre con hipertensión.", "Vive en casa propia con todos los servicios. Actividad física 2 veces por semana.", "Ciudad de México"));
         }
         // consulta + receta: (paciente, días de hace, motivo, dx, plan, peso, talla, ta, tad, temp, meds)
-        var consultas = new (int pac, int dias, string motivo, string dx, string plan, decimal peso, decimal talla, (int ta, int tad, decimal temp, (string med, string pres, string dosis, string via, string frec, string dur)[] meds))[]
+        var consultas = new (int pac, int dias, string motivo, string dx, string plan, decimal peso, decimal talla, int ta, int tad, decimal temp, (string med, string pres, string dosis, string via, string frec, string dur)[] meds)[]
         {
-            (0, 20, "Cefalea de 2 días", "Migraña sin aura", "Analgésico y medidas generales. Diario de cefaleas.", 62, 1.63m, (118, 76, 36.6m, new[] { ("Naproxeno", "Tabletas 250 mg", "1 tableta", "Oral", "Cada 12 horas", "5 días") })),
-            (1, 14, "Control de diabetes e hipertensión", "Diabetes tipo 2 en control; hipertensión arterial sistémica controlada", "Continuar tratamiento. Laboratorios de control en 3 meses.", 84.5m, 1.70m, (132, 84, 36.4m, new[] { ("Metformina", "Tabletas 850 mg", "1 tableta", "Oral", "Cada 12 horas con alimentos", "Continuo"), ("Losartán", "Tabletas 50 mg", "1 tableta", "Oral", "Cada 24 horas", "Continuo") })),
-            (2, 9, "Tos y fiebre de 3 días", "Faringoamigdalitis aguda", "Antibiótico, antipirético y líquidos abundantes.", 24, 1.22m, (100, 64, 38.4m, new[] { ("Amoxicilina", "Suspensión 250 mg/5 ml", "7.5 ml", "Oral", "Cada 8 horas", "10 días"), ("Paracetamol", "Suspensión 160 mg/5 ml", "10 ml", "Oral", "Cada 6 horas si hay fiebre", "3 días") })),
-            (7, 5, "Ardor en epigastrio", "Gastritis aguda", "Inhibidor de bomba, dieta blanda, evitar irritantes.", 78, 1.75m, (124, 80, 36.5m, new[] { ("Omeprazol", "Cápsulas 20 mg", "1 cápsula", "Oral", "Cada 24 horas en ayunas", "14 días") })),
-            (4, 3, "Dolor de rodillas", "Osteoartrosis de rodillas", "Analgesia, ejercicios de fortalecimiento de cuádriceps.", 70, 1.55m, (138, 86, 36.3m, new[] { ("Paracetamol", "Tabletas 500 mg", "2 tabletas", "Oral", "Cada 8 horas", "7 días") })),
+            (0, 20, "Cefalea de 2 días", "Migraña sin aura", "Analgésico y medidas generales. Diario de cefaleas.", 62, 1.63m, 118, 76, 36.6m, new[] { ("Naproxeno", "Tabletas 250 mg", "1 tableta", "Oral", "Cada 12 horas", "5 días") }),
+            (1, 14, "Control de diabetes e hipertensión", "Diabetes tipo 2 en control; hipertensión arterial sistémica controlada", "Continuar tratamiento. Laboratorios de control en 3 meses.", 84.5m, 1.70m, 132, 84, 36.4m, new[] { ("Metformina", "Tabletas 850 mg", "1 tableta", "Oral", "Cada 12 horas con alimentos", "Continuo"), ("Losartán", "Tabletas 50 mg", "1 tableta", "Oral", "Cada 24 horas", "Continuo") }),
+            (2, 9, "Tos y fiebre de 3 días", "Faringoamigdalitis aguda", "Antibiótico, antipirético y líquidos abundantes.", 24, 1.22m, 100, 64, 38.4m, new[] { ("Amoxicilina", "Suspensión 250 mg/5 ml", "7.5 ml", "Oral", "Cada 8 horas", "10 días"), ("Paracetamol", "Suspensión 160 mg/5 ml", "10 ml", "Oral", "Cada 6 horas si hay fiebre", "3 días") }),
+            (7, 5, "Ardor en epigastrio", "Gastritis aguda", "Inhibidor de bomba, dieta blanda, evitar irritantes.", 78, 1.75m, 124, 80, 36.5m, new[] { ("Omeprazol", "Cápsulas 20 mg", "1 cápsula", "Oral", "Cada 24 horas en ayunas", "14 días") }),
+            (4, 3, "Dolor de rodillas", "Osteoartrosis de rodillas", "Analgesia, ejercicios de fortalecimiento de cuádriceps.", 70, 1.55m, 138, 86, 36.3m, new[] { ("Paracetamol", "Tabletas 500 mg", "2 tabletas", "Oral", "Cada 8 horas", "7 días") }),
         };
         // Folios start at 1 and rise once per sample prescription. The UNIQUE constraint on
         // recetas.folio makes a second load into a database that already holds these folios fail.
@@ -72,7 +72,7 @@ internal static class Ejemplo
             // visit; only the other vital signs vary.
             long cid = BaseDatos.Insertar(c, "INSERT INTO consultas (paciente_id, fecha, medico, motivo, padecimiento, exploracion, diagnostico, plan, peso, talla, ta_sis, ta_dia, fc, fr, temp, sat) " +
                 "VALUES ($1,$2,$3,$4,$5,$6,$7,$8,$9,$10,$11,$12,78,16,$13,97)",
-                ids[k.pac], fecha, medico, k.motivo, "Paciente que acude por " + k.motivo.ToLowerInvariant() + ".", "Consciente, orientado, hidratado. Sin datos de alarma.", k.dx, k.plan, k.peso, k.talla, k.Item8.ta, k.Item8.tad, k.Item8.temp);
+                ids[k.pac], fecha, medico, k.motivo, "Paciente que acude por " + k.motivo.ToLowerInvariant() + ".", "Consciente, orientado, hidratado. Sin datos de alarma.", k.dx, k.plan, k.peso, k.talla, k.ta, k.tad, k.temp);
             // fecha[..10] keeps the YYYY-MM-DD part that citas.fecha expects. Linking consulta_id
             // marks the appointment as the one that produced this consultation.
             BaseDatos.Ejecutar(c, "INSERT INTO citas (paciente_id, fecha, hora, duracion, motivo, estado, consulta_id, usuario) VALUES ($1,$2,'10:00',30,$3,'atendida',$4,$5)", ids[k.pac], fecha[..10], k.motivo, cid, medico);
@@ -80,7 +80,7 @@ internal static class Ejemplo
             // follow it because they store rid.
             long rid = BaseDatos.Insertar(c, "INSERT INTO recetas (folio, paciente_id, consulta_id, fecha, medico, diagnostico, indicaciones) VALUES ($1,$2,$3,$4,$5,$6,$7)",
                 ++folio, ids[k.pac], cid, fecha, medico, k.dx, k.plan);
-            foreach (var m in k.Item8.meds)
+            foreach (var m in k.meds)
                 BaseDatos.Ejecutar(c, "INSERT INTO receta_items (receta_id, medicamento, presentacion, dosis, via, frecuencia, duracion) VALUES ($1,$2,$3,$4,$5,$6,$7)", rid, m.med, m.pres, m.dosis, m.via, m.frec, m.dur);
         }
         // Citas próximas
