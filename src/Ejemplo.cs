@@ -104,10 +104,10 @@ internal static class Ejemplo
             BaseDatos.Ejecutar(c, "INSERT INTO citas (paciente_id, fecha, hora, duracion, motivo, estado, usuario) VALUES ($1,$2,$3,30,$4,$5,$6)",
                 ids[t.pac], DateTime.Today.AddDays(t.dias).ToString("yyyy-MM-dd"), t.hora, t.motivo, t.estado, medico);
         // Documento de laboratorio de ejemplo
-        var pdf = Encoding.UTF8.GetBytes("LABORATORIO CLÍNICO (EJEMPLO)\nPaciente: José Luis Hernández Ruiz\n\nGlucosa en ayuno: 118 mg/dL\nHemoglobina glucosilada (HbA1c): 6.8 %\nColesterol total: 182 mg/dL\nTriglicéridos: 160 mg/dL\nCreatinina: 0.9 mg/dL\n");
+        var datos = Encoding.UTF8.GetBytes("LABORATORIO CLÍNICO (EJEMPLO)\nPaciente: José Luis Hernández Ruiz\n\nGlucosa en ayuno: 118 mg/dL\nHemoglobina glucosilada (HbA1c): 6.8 %\nColesterol total: 182 mg/dL\nTriglicéridos: 160 mg/dL\nCreatinina: 0.9 mg/dL\n");
         // The bytes column stores the array length, which counts UTF-8 bytes rather than
         // characters. The accented letters therefore take more than one byte each.
-        BaseDatos.Ejecutar(c, "INSERT INTO documentos (paciente_id, nombre, tipo, categoria, bytes, datos, nota, usuario) VALUES ($1,'Laboratorios de control.txt','text/plain','laboratorio',$2,$3,'Traídos por el paciente',$4)", ids[1], pdf.Length, pdf, medico);
+        BaseDatos.Ejecutar(c, "INSERT INTO documentos (paciente_id, nombre, tipo, categoria, bytes, datos, nota, usuario) VALUES ($1,'Laboratorios de control.txt','text/plain','laboratorio',$2,$3,'Traídos por el paciente',$4)", ids[1], datos.Length, datos, medico);
         // Usuario por defecto: Recepción
         BaseDatos.Ejecutar(c, "INSERT INTO usuarios (nombre, rol, nip) VALUES ('Recepción','recepcion',$1)", Seguridad.Hash("0000"));
     }
